@@ -50,13 +50,13 @@ namespace com.priverix.bugtale.agent.otl
         }
 
         /// <summary>
-        /// The array length is passed negated so Cer treats obj1 as an array; a null array gives
-        /// count 0 and stores nothing extra.
+        /// The array length is passed negated so Cer treats obj1 as an array; a null or empty array
+        /// gives count 0 and stores nothing extra.
         /// </summary>
         public void aCE(String loggerName, sbyte providerId, int level, object obj, object[] args)
         {
             int extraObjectCount = args == null ? 0 : args.Length;
-            c.doACE(loggerName, providerId, level, -(args == null ? 0 : args.Length), obj, args, null, null);
+            c.doACE(loggerName, providerId, level, -extraObjectCount, obj, extraObjectCount == 0 ? null : args, null, null);
         }
     }
 }
