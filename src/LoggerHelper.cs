@@ -1,6 +1,4 @@
 using System;
-using com.priverix.bugtale.agent;
-using com.priverix.bugtale.agent.otl;
 
 namespace com.priverix.bugtale.agent
 {
