@@ -79,7 +79,7 @@ namespace com.priverix.bugtale.agent.otl
             {
                 if (obj0 is String)
                 {
-                    crb0[crbi] = (String)obj0;
+                    crb0[crbi] = obj0;
                 }
                 else
                 {
