@@ -153,9 +153,9 @@ namespace com.priverix.bugtale.agent.otl
             crti = INVALID_TRANSACTION_INDEX;
 
             // The two halves of a fresh GUID identify this thread's buffer.
-            byte[] temp = Guid.NewGuid().ToByteArray();
-            this.msbUuid = BitConverter.ToInt64(temp, 0);
-            this.lsbUuid = BitConverter.ToInt64(temp, 8);
+            byte[] guidBytes = Guid.NewGuid().ToByteArray();
+            this.msbUuid = BitConverter.ToInt64(guidBytes, 0);
+            this.lsbUuid = BitConverter.ToInt64(guidBytes, 8);
 
             // Runs after any onTransactionStart in the same call, so the first entry of a thread
             // records no context and the next call re-detects it.
